@@ -139,6 +139,10 @@ namespace GESTimeLinePlayer.ViewModel
                 this,
                 project,
                 HandlerTimelineUpdate);
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<MediaPrepCompletedMessage>(
+                this,
+                project,
+                HandlerMediaPrepComplete);
 
             // The first reset is a no-op until signalUIConnected sets isOutputConnected. The real
             // first build happens there.
@@ -563,7 +567,7 @@ namespace GESTimeLinePlayer.ViewModel
 
             // The media is handled in place only when its clip-group span contains the playhead.
             // Otherwise both pipelines are just marked stale and rebuilt on the next play or seek.
-            if ((decimal)(double)mediaObject.StartSecondsUsingClipGroup >= position && (decimal)mediaObject.EndUsingClipGroup <= position)
+            if ((decimal)(double)mediaObject.StartSecondsUsingClipGroup * NanoSecondsPerSecond <= position && (decimal)mediaObject.EndUsingClipGroup * NanoSecondsPerSecond >= position)
             {
                 logString("In remove media, resetting player \n");
                 ResetPlayer();
@@ -815,6 +819,10 @@ namespace GESTimeLinePlayer.ViewModel
                         this,
                         m_project,
                         HandleSyncState);
+                    GalaSoft.MvvmLight.Messaging.Messenger.Default.Unregister<MediaPrepCompletedMessage>(
+                        this,
+                        m_project,
+                        HandlerMediaPrepComplete);
                     // These registrations were made with the project as token, but they are
                     // removed here without one. The unregister overload without a token removes
                     // the registration for this recipient whatever its token.
@@ -1248,11 +1256,9 @@ namespace GESTimeLinePlayer.ViewModel
                 }
                 // When the selected bin ends before the project end, the padding fills the gap
                 // instead. A gap under 0.1 s gets no padding at all.
-                if ((decimal)selectedBin1.EndUsingClipGroups * GSTSecond > (decimal)binEndInNanoseconds)
+                if ((decimal)selectedBin1.EndUsingClipGroups * GSTSecond < (decimal)binEndInNanoseconds)
                 {
-                    // The clip-group end is cast to ulong before it is scaled, so fractional
-                    // seconds are dropped from paddingStart.
-                    paddingStart = (ulong)selectedBin1.EndUsingClipGroups * (ulong)GSTSecond;
+                    paddingStart = (ulong)((decimal)selectedBin1.EndUsingClipGroups * GSTSecond);
                     paddingTime = binEndInNanoseconds - paddingStart;
                     if (paddingTime < 100000000)
                     {
@@ -1323,7 +1329,7 @@ namespace GESTimeLinePlayer.ViewModel
 
                 foreach (IPDNSubClip clip in subClipList)
                 {
-                    if (totalSubclipDurationSofar >= clipDuration)
+                    if (totalSubclipDurationSofar >= clipInpoint + clipDuration)
                     {
                         break;
                     }
@@ -1331,7 +1337,7 @@ namespace GESTimeLinePlayer.ViewModel
                     ulong subClipDuration = (ulong)(clip.Duration * NanoSecondsPerSecond);
                     Location = "End set subClipDuration";
                     // Sub-clips lie back to back in the media's source. Only those reaching past
-                    // the in-point are placed, and the running total never goes past ClipDuration.
+                    // the in-point are placed, and none past In + ClipDuration.
                     // For example, with sub-clips of 4 s and 6 s, In = 5 s and ClipDuration = 3 s,
                     // the first is skipped and the second gives antecedent = 1 s and overlap = 3
                     // s.
@@ -1342,12 +1348,12 @@ namespace GESTimeLinePlayer.ViewModel
                         // their beginning.
                         ulong antecedent = clipInpoint <= totalSubclipDurationSofar ? 0 : clipInpoint - totalSubclipDurationSofar;
                         ulong overlapThisClip = subClipDuration - antecedent;
-                        ulong timeFinishing = totalSubclipDurationSofar + overlapThisClip;
-                        // This trims the last placed sub-clip so the media ends at ClipDuration
-                        // and does not run to the end of the sub-clip.
-                        if (timeFinishing > clipDuration)
+                        ulong timeFinishing = totalSubclipDurationSofar + antecedent + overlapThisClip;
+                        // This trims the last placed sub-clip so the media ends at In +
+                        // ClipDuration in the source and does not run to the end of the sub-clip.
+                        if (timeFinishing > clipInpoint + clipDuration)
                         {
-                            overlapThisClip -= (timeFinishing - clipDuration);
+                            overlapThisClip -= (timeFinishing - (clipInpoint + clipDuration));
                         }
                         ulong overlapAllClips = overlapThisClip + antecedent;
 
@@ -1457,6 +1463,7 @@ namespace GESTimeLinePlayer.ViewModel
                             }
                         }
                     }
+                    paddTrackEnd();
 
                     if (InTwoUpMode == true && selectedBin2 != null)
                     {
@@ -1506,11 +1513,10 @@ namespace GESTimeLinePlayer.ViewModel
                         if (_tempPosition >= (ulong)(m_project.End * GSTSecond))
                         {
                             Location = "Begin set _tempPosition";
-                            // Parks a position at or past the project end just under the end plus
-                            // a margin: for End = 10 s this is 1010 s minus 0.1 s, so 1009.9e9 ns.
-                            // The position is saved before the video channels are cleared and
-                            // restored only after the rebuild.
-                            _tempPosition = (ulong)((m_project.End + 1000) * GSTSecond) - 100000000;
+                            // Parks a position at or past the project end just under the end: for
+                            // End = 10 s this is 9.9e9 ns. The position is saved before the video
+                            // channels are cleared and restored only after the rebuild.
+                            _tempPosition = (ulong)(m_project.End * GSTSecond) - 100000000;
                             Location = "End set _tempPosition";
                         }
                     }
