@@ -779,14 +779,16 @@ namespace GESTimeLinePlayer.ViewModel
 
             if (!disposed)
             {
-                // Event handlers and messages are unhooked only on explicit Dispose. The finalizer
-                // path just releases the native player through Cleanup.
+                // Event handlers and messages are unhooked, and the position timer stopped, only on
+                // explicit Dispose. The finalizer path just releases the native player through
+                // Cleanup.
                 if (disposing)
                 {
                     if (IsPlaying)
                     {
                         pause();
                     }
+                    timelinePositionUpdateTimer.Stop();
 
                     // Unwire events
                     foreach (IPDNMediaBin bin in m_project.MediaBins)
@@ -1514,9 +1516,10 @@ namespace GESTimeLinePlayer.ViewModel
                         {
                             Location = "Begin set _tempPosition";
                             // Parks a position at or past the project end just under the end: for
-                            // End = 10 s this is 9.9e9 ns. The position is saved before the video
-                            // channels are cleared and restored only after the rebuild.
-                            _tempPosition = (ulong)(m_project.End * GSTSecond) - 100000000;
+                            // End = 10 s this is 9.9e9 ns, and for End under 0.1 s it is 0. The
+                            // position is saved before the video channels are cleared and restored
+                            // only after the rebuild.
+                            _tempPosition = (ulong)Math.Max(0, m_project.End * GSTSecond - 100000000);
                             Location = "End set _tempPosition";
                         }
                     }
