@@ -1243,12 +1243,12 @@ namespace GESTimeLinePlayer.ViewModel
 
         void paddTrackEnd()
         {
-            ulong binEndInNanoseconds = (ulong)(m_project.End * GSTSecond);
+            ulong projectEndInNanoseconds = (ulong)(m_project.End * GSTSecond);
             ulong paddingTime = (ulong)NanoSecondsPerSecond;
 
             // By default the padding clip covers the last second before the project end: for End =
             // 20 s it runs from 19e9 to 20e9 ns.
-            ulong paddingStart = binEndInNanoseconds - paddingTime;
+            ulong paddingStart = projectEndInNanoseconds - paddingTime;
 
             if (selectedBin1 != null)
             {
@@ -1258,10 +1258,10 @@ namespace GESTimeLinePlayer.ViewModel
                 }
                 // When the selected bin ends before the project end, the padding fills the gap
                 // instead. A gap under 0.1 s gets no padding at all.
-                if ((decimal)selectedBin1.EndUsingClipGroups * GSTSecond < (decimal)binEndInNanoseconds)
+                if ((decimal)selectedBin1.EndUsingClipGroups * GSTSecond < (decimal)projectEndInNanoseconds)
                 {
                     paddingStart = (ulong)((decimal)selectedBin1.EndUsingClipGroups * GSTSecond);
-                    paddingTime = binEndInNanoseconds - paddingStart;
+                    paddingTime = projectEndInNanoseconds - paddingStart;
                     if (paddingTime < 100000000)
                     {
                         return;
@@ -1324,8 +1324,8 @@ namespace GESTimeLinePlayer.ViewModel
                 Location = "Begin set clipInpoint";
                 ulong clipInpoint = (ulong)(media.In * NanoSecondsPerSecond);
 
-                Location = "Begin set clipOutpoint";
-                ulong clipOutpoint = (ulong)((decimal)(double)media.StartSecondsUsingClipGroup * NanoSecondsPerSecond);
+                Location = "Begin set clipStart";
+                ulong clipStart = (ulong)((decimal)(double)media.StartSecondsUsingClipGroup * NanoSecondsPerSecond);
                 Location = "End set clipStart";
                 ulong totalSubclipDurationSofar = 0;
 
@@ -1364,7 +1364,7 @@ namespace GESTimeLinePlayer.ViewModel
                         // The timeline start is measured from the media's clip-group start plus
                         // the source offset so far, not from the in-point. This keeps sub-clips
                         // spaced as they are in the source.
-                        ulong startPos = clipOutpoint + totalSubclipDurationSofar;
+                        ulong startPos = clipStart + totalSubclipDurationSofar;
 
                         if (isVideo)
                         {
@@ -1789,20 +1789,20 @@ namespace GESTimeLinePlayer.ViewModel
 
         private void seekNextOrPreviousFrame(bool nextFrame)
         {
-            CMTimeManaged.CMTime currentFrameRate = m_project.FramePeriod;
+            CMTimeManaged.CMTime framePeriod = m_project.FramePeriod;
             ulong position = _playerHost.GetPosition();
 
             double currentPositionInSeconds = position * 0.000000001;
             // Frame number = seconds × timescale / value. With a frame period of 1001/30000, 1 s
             // is about 29.97 frames.
-            double currentPostionInFrames = currentPositionInSeconds * currentFrameRate.timescale / currentFrameRate.value;
+            double currentPostionInFrames = currentPositionInSeconds * framePeriod.timescale / framePeriod.value;
 
 
             //we  don't need to be exact, because the final position set to the player we calculate against the 
             //gstreamer's time scale, so they won't be exactly the same
             //so just add or subtract one frame from the current position
             double nextFramePositionInFrames = nextFrame ? currentPostionInFrames + 1 : currentPostionInFrames - 1;
-            double nextFramePositionInSeconds = nextFramePositionInFrames * currentFrameRate.value / currentFrameRate.timescale;
+            double nextFramePositionInSeconds = nextFramePositionInFrames * framePeriod.value / framePeriod.timescale;
             // A step back from position zero gives a negative frame count. Casting that to ulong
             // does not give zero.
             ulong nextFramePostionInNanoSeconds = (ulong)(nextFramePositionInSeconds * 1000000000);
