@@ -567,7 +567,7 @@ namespace GESTimeLinePlayer.ViewModel
 
             // The media is handled in place only when its clip-group span contains the playhead.
             // Otherwise both pipelines are just marked stale and rebuilt on the next play or seek.
-            if ((decimal)(double)mediaObject.StartSecondsUsingClipGroup * NanoSecondsPerSecond <= position && (decimal)mediaObject.EndUsingClipGroup * NanoSecondsPerSecond >= position)
+            if ((decimal)mediaObject.StartSecondsUsingClipGroup * NanoSecondsPerSecond <= position && (decimal)mediaObject.EndUsingClipGroup * NanoSecondsPerSecond >= position)
             {
                 logString("In remove media, resetting player \n");
                 ResetPlayer();
@@ -655,7 +655,7 @@ namespace GESTimeLinePlayer.ViewModel
                     break;
             }
 
-            ProjectContainsMedia = m_project.TotalClips() == 0 ? false : true;
+            ProjectContainsMedia = m_project.TotalClips() != 0;
 
         }
 
@@ -1099,14 +1099,12 @@ namespace GESTimeLinePlayer.ViewModel
 
         public override void playFaster()
         {
-            double speed = speedTable.getNextSpeed(this.currentPlaySpeed);
-            currentPlaySpeed = speed;
+            currentPlaySpeed = speedTable.getNextSpeed(this.currentPlaySpeed);
         }
 
         public override void playSlower()
         {
-            double speed = speedTable.getPrevSpeed(this.currentPlaySpeed);
-            currentPlaySpeed = speed;
+            currentPlaySpeed = speedTable.getPrevSpeed(this.currentPlaySpeed);
         }
 
         #region PRIVATE METHODS
@@ -1258,7 +1256,7 @@ namespace GESTimeLinePlayer.ViewModel
                 }
                 // When the selected bin ends before the project end, the padding fills the gap
                 // instead. A gap under 0.1 s gets no padding at all.
-                if ((decimal)selectedBin1.EndUsingClipGroups * GSTSecond < (decimal)projectEndInNanoseconds)
+                if ((decimal)selectedBin1.EndUsingClipGroups * GSTSecond < projectEndInNanoseconds)
                 {
                     paddingStart = (ulong)((decimal)selectedBin1.EndUsingClipGroups * GSTSecond);
                     paddingTime = projectEndInNanoseconds - paddingStart;
@@ -1325,7 +1323,7 @@ namespace GESTimeLinePlayer.ViewModel
                 ulong clipInpoint = (ulong)(media.In * NanoSecondsPerSecond);
 
                 Location = "Begin set clipStart";
-                ulong clipStart = (ulong)((decimal)(double)media.StartSecondsUsingClipGroup * NanoSecondsPerSecond);
+                ulong clipStart = (ulong)((decimal)media.StartSecondsUsingClipGroup * NanoSecondsPerSecond);
                 Location = "End set clipStart";
                 ulong totalSubclipDurationSofar = 0;
 
@@ -1641,7 +1639,7 @@ namespace GESTimeLinePlayer.ViewModel
             // stay unchanged.
             if (end < seekposition)
             {
-                WELSATROCommon.PLogUtil.PDatedLogWithLevel(5, "Error, trying to seek past end position");
+                WELSATROCommon.PLogUtil.PDatedLogWithLevel(logLevels.ErrorRecoverable, "Error, trying to seek past end position");
 	            return;
             }
 
@@ -1658,9 +1656,7 @@ namespace GESTimeLinePlayer.ViewModel
                 VResetPlayer();
             }
 
-            int returnCode = 0;
-
-            returnCode = _playerHost.SetPosition(seekposition);
+            int returnCode = _playerHost.SetPosition(seekposition);
 
             // On a failed seek the audio and video pipelines are both fully rebuilt, and the seek
             // is tried once more. The second result is not checked.
@@ -1805,7 +1801,7 @@ namespace GESTimeLinePlayer.ViewModel
             double nextFramePositionInSeconds = nextFramePositionInFrames * framePeriod.value / framePeriod.timescale;
             // A step back from position zero gives a negative frame count. Casting that to ulong
             // does not give zero.
-            ulong nextFramePostionInNanoSeconds = (ulong)(nextFramePositionInSeconds * 1000000000);
+            ulong nextFramePostionInNanoSeconds = (ulong)(nextFramePositionInSeconds * (double)NanoSecondsPerSecond);
 
             seek(nextFramePostionInNanoSeconds);
 
